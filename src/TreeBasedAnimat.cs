@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using EvolvingModularRobots.Exceptions;
 using EvolvingModularRobots.Recording;
 using Unity.MLAgents;
 using Unity.MLAgents.Actuators;
