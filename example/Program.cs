@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Unity.MLAgents;
+using Unity.MLAgents.SideChannels;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace EvolvingModularRobots.Host
+{
+    /// <summary>
+    /// Starts the program as the Unity player does (scene 0 first), then reads one command a line
+    /// from standard input, playing the Python trainer and the person at the keyboard.
+    /// </summary>
+    public static class Program
+    {
+        /// <summary>
+        /// The side channel id that MessageHandler listens on.
+        /// </summary>
+        public static readonly Guid ChannelId = Guid.Parse("621f0a70-4f87-11ea-a6bf-784f4387d1f7");
+
+        /// <summary>
+        /// The trainer's actions are padded with zeros to this size: five a segment for a full
+        /// paleobot (maximumNumberOfModulesAllowed segments).
+        /// </summary>
+        public const int ActionSize = 250;
+
+        public static void Main()
+        {
+            Start();
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                Execute(line, Console.Out);
+            }
+        }
+
+        public static void Start()
+        {
+            Scenes.Register();
+            SceneManager.LoadScene(0);
+            Player.Frame();
+        }
+
+        public static void Execute(string line, TextWriter output)
+        {
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            switch (words.FirstOrDefault())
+            {
+                case null:
+                    return;
+                case "reset":
+                    Academy.Instance.EnvironmentReset();
+                    Frame(output);
+                    break;
+                case "step":
+                    Step(words.Skip(1).ToList(), output);
+                    break;
+                case "press":
+                    Press(words.Skip(1), output);
+                    break;
+                case "click":
+                    Click(words, output);
+                    break;
+                case "show":
+                    Show(output);
+                    break;
+                default:
+                    SideChannelManager.ProcessMessage(ChannelId, line);
+                    break;
+            }
+            Flush(output);
+        }
+
+        private static void Frame(TextWriter output)
+        {
+            Player.Frame();
+            Flush(output);
+        }
+
+        /// <summary>
+        /// Prints every string the program queued for the trainer.
+        /// </summary>
+        private static void Flush(TextWriter output)
+        {
+            foreach (string message in SideChannelManager.TakeQueuedMessages())
+            {
+                output.WriteLine(message);
+            }
+        }
+
+        /// <summary>
+        /// step [N] [a1 a2 ...]: N frames (default 1) with those actions, the rest zero; prints the
+        /// reward.
+        /// </summary>
+        private static void Step(List<string> words, TextWriter output)
+        {
+            int frames = 1;
+            if (words.Count > 0 && int.TryParse(words[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out int n))
+            {
+                frames = n;
+                words.RemoveAt(0);
+            }
+            var actions = new float[ActionSize];
+            for (int i = 0; i < words.Count && i < ActionSize; i++)
+            {
+                actions[i] = float.Parse(words[i], CultureInfo.InvariantCulture);
+            }
+            Academy.Instance.ContinuousActions = actions;
+            for (int i = 0; i < frames; i++)
+            {
+                Frame(output);
+            }
+            output.WriteLine("reward " + Academy.Instance.LastReward.ToString("0.000", CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>
+        /// press KEY...: one frame with those keys or mouse buttons held; MouseX=v and MouseY=v
+        /// move the mouse.
+        /// </summary>
+        private static void Press(IEnumerable<string> words, TextWriter output)
+        {
+            var keys = new List<KeyCode>();
+            float mouseX = 0f;
+            float mouseY = 0f;
+            foreach (string word in words)
+            {
+                if (word.StartsWith("MouseX="))
+                {
+                    mouseX = float.Parse(word.Substring(7), CultureInfo.InvariantCulture);
+                }
+                else if (word.StartsWith("MouseY="))
+                {
+                    mouseY = float.Parse(word.Substring(7), CultureInfo.InvariantCulture);
+                }
+                else if (Enum.TryParse(word, out KeyCode key))
+                {
+                    keys.Add(key);
+                }
+                else
+                {
+                    output.WriteLine("unknown key " + word);
+                }
+            }
+            Input.Hold(keys, mouseX, mouseY);
+            Frame(output);
+        }
+
+        /// <summary>
+        /// click METHOD [ARG]: a UI button calls that public method on the scripts of the
+        /// LandingSceneManager object and its active UI; then one frame.
+        /// </summary>
+        private static void Click(string[] words, TextWriter output)
+        {
+            var landing = UnityEngine.Object.FindObjectOfType<LandingSceneManager>();
+            var scripts = new List<MonoBehaviour> { landing };
+            GameObject ui = landing.transform.GetChild(0).gameObject;
+            if (ui.activeInHierarchy)
+            {
+                scripts.Add(ui.GetComponent<MonoBehaviour>());
+            }
+            object[] arguments = words.Skip(2).Select(w => (object)int.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+            var method = scripts.Select(s => (script: s, method: s.GetType().GetMethod(words[1], Enumerable.Repeat(typeof(int), arguments.Length).ToArray())))
+                .FirstOrDefault(m => m.method != null);
+            if (method.method == null)
+            {
+                output.WriteLine("no button " + string.Join(" ", words.Skip(1)));
+                return;
+            }
+            method.method.Invoke(method.script, arguments);
+            Frame(output);
+        }
+
+        /// <summary>
+        /// The scene as text: each active object, indented under its parent, with its position,
+        /// its joint target as signed Euler angles and its module's colours.
+        /// </summary>
+        private static void Show(TextWriter output)
+        {
+            Scene scene = SceneManager.GetActiveScene();
+            output.WriteLine($"scene {scene.buildIndex} {scene.name}");
+            foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
+            {
+                Show(root, "", output);
+            }
+        }
+
+        private static void Show(Transform t, string indent, TextWriter output)
+        {
+            if (!t.gameObject.activeSelf)
+            {
+                return;
+            }
+            var line = new StringBuilder(indent + t.name + " " + t.position);
+            if (t.TryGetComponent(out ConfigurableJoint joint))
+            {
+                Vector3 e = joint.targetRotation.eulerAngles;
+                line.Append($" joint ({Signed(e.x)}, {Signed(e.y)}, {Signed(e.z)})");
+            }
+            if (t.TryGetComponent(out Module module))
+            {
+                line.Append(" colour " + module.ModuleColor + " controller " + module.ControllerColor);
+            }
+            output.WriteLine(line);
+            foreach (Transform child in t)
+            {
+                Show(child, indent + "  ", output);
+            }
+        }
+
+        private static string Signed(float angle)
+        {
+            return (angle > 180f ? angle - 360f : angle).ToString("0.0", CultureInfo.InvariantCulture);
+        }
+    }
+}
