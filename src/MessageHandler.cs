@@ -101,6 +101,10 @@ namespace EvolvingModularRobots
             {
                 OnReceivedRobotGraph?.Invoke(debugString);
             }
+            else
+            {
+                OnReceivedMiscMessage?.Invoke(debugString);
+            }
         }
 
         /// <summary>

@@ -85,7 +85,8 @@ namespace EvolvingModularRobots
         }
 
         /// <summary>
-        /// Parses a {"nodes":[...]} JSON blueprint. A duplicate node name throws in Add before the
+        /// Parses a {"nodes":[...]} JSON blueprint; text that is not JSON raises OnFailedGraphGeneration
+        /// instead. A duplicate node name throws in Add before the
         /// success event is raised.
         /// </summary>
         public RobotGraph(Dictionary<string, Module> moduleReferencePrefabs, string graph)
@@ -110,7 +111,16 @@ namespace EvolvingModularRobots
             nodes = new Dictionary<string, Node>();
             
 
-            Blueprint blueprint = JsonUtility.FromJson<Blueprint>(graph);
+            Blueprint blueprint;
+            try
+            {
+                blueprint = JsonUtility.FromJson<Blueprint>(graph);
+            }
+            catch (ArgumentException)
+            {
+                OnFailedGraphGeneration?.Invoke();
+                return;
+            }
 
             foreach (Node node in blueprint.nodes)
             {
