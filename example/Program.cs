@@ -176,7 +176,7 @@ namespace EvolvingModularRobots.Host
 
         /// <summary>
         /// The scene as text: each active object, indented under its parent, with its position,
-        /// its joint target as signed Euler angles and its module's colours.
+        /// its joint target as signed Euler angles, and a module's rotation, scale and colours.
         /// </summary>
         private static void Show(TextWriter output)
         {
@@ -197,11 +197,11 @@ namespace EvolvingModularRobots.Host
             var line = new StringBuilder(indent + t.name + " " + t.position);
             if (t.TryGetComponent(out ConfigurableJoint joint))
             {
-                Vector3 e = joint.targetRotation.eulerAngles;
-                line.Append($" joint ({Signed(e.x)}, {Signed(e.y)}, {Signed(e.z)})");
+                line.Append(" joint " + Signed(joint.targetRotation));
             }
             if (t.TryGetComponent(out Module module))
             {
+                line.Append(" rotation " + Signed(t.rotation) + " scale " + t.localScale);
                 line.Append(" colour " + module.ModuleColor + " controller " + module.ControllerColor);
             }
             output.WriteLine(line);
@@ -211,9 +211,13 @@ namespace EvolvingModularRobots.Host
             }
         }
 
-        private static string Signed(float angle)
+        /// <summary>
+        /// The Euler angles of a rotation, each in (-180, 180].
+        /// </summary>
+        private static string Signed(Quaternion rotation)
         {
-            return (angle > 180f ? angle - 360f : angle).ToString("0.0", CultureInfo.InvariantCulture);
+            Vector3 e = rotation.eulerAngles;
+            return "(" + string.Join(", ", new[] { e.x, e.y, e.z }.Select(a => (a > 180f ? a - 360f : a).ToString("0.0", CultureInfo.InvariantCulture))) + ")";
         }
     }
 }

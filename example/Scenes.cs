@@ -23,9 +23,9 @@ namespace EvolvingModularRobots.Host
                 Common();
                 Make("GameManager").AddComponent<GameManager>().gameObject.SetActive(true);
             }));
-            Player.Scenes.Add(("ModularRobot", () => Animat<ModularRobot>(modules, a => Prefabs.Set(a, "controllerColorGradient", Prefabs.BlueToRed()))));
-            Player.Scenes.Add(("SimsAnimat", () => Animat<SimsAnimat>(cube, a => Prefabs.Set(a, "controllerColorGradient", Prefabs.BlueToRed()))));
-            Player.Scenes.Add(("Trilobyte", () => Animat<Trilobyte>(segment, a => Prefabs.Set(a, "paleobotPrefab", paleobot.gameObject))));
+            Player.Scenes.Add(("ModularRobot", () => Animat<ModularRobot>(modules, Vector3.zero, a => Prefabs.Set(a, "controllerColorGradient", Prefabs.BlueToRed()))));
+            Player.Scenes.Add(("SimsAnimat", () => Animat<SimsAnimat>(cube, Vector3.zero, a => Prefabs.Set(a, "controllerColorGradient", Prefabs.BlueToRed()))));
+            Player.Scenes.Add(("Trilobyte", () => Animat<Trilobyte>(segment, Vector3.up, a => Prefabs.Set(a, "paleobotPrefab", paleobot.gameObject))));
         }
 
         /// <summary>
@@ -55,10 +55,11 @@ namespace EvolvingModularRobots.Host
             camera.SetActive(true);
         }
 
-        private static void Animat<T>(List<GameObject> prefabs, System.Action<T> setup) where T : TreeBasedAnimat
+        private static void Animat<T>(List<GameObject> prefabs, Vector3 position, System.Action<T> setup) where T : TreeBasedAnimat
         {
             Common();
             GameObject go = Make(typeof(T).Name);
+            go.transform.position = position;
             go.AddComponent<DecisionRequester>();
             T animat = go.AddComponent<T>();
             Prefabs.Set(animat, "componentPrefabsToUse", new List<GameObject>(prefabs));

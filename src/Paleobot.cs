@@ -240,9 +240,13 @@ namespace EvolvingModularRobots
         {
         }
 
+        /// <summary>
+        /// What the head's sensor senses, or null when the head has no sensor.
+        /// </summary>
         public float[] GetSensorInput()
         {
-            return null;
+            PaleobotSensor sensor = head != null ? head.GetComponent<PaleobotSensor>() : null;
+            return sensor != null ? sensor.Sense() : null;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace EvolvingModularRobots
         public float sensorOffset = 1f;
         public float sensorRange = 1f;
         /// <summary>
-        /// Initialize must be called first, or sensoryData is null. The returned array is reused
+        /// Initialize must be called first (Start does so), or sensoryData is null. The returned array is reused
         /// and overwritten on every call.
         /// </summary>
         public float[] Sense()
@@ -74,7 +74,7 @@ namespace EvolvingModularRobots
 
         void Start()
         {
-        
+            Initialize(numberOfSensors);
         }
 
         void Update()

@@ -157,10 +157,7 @@ namespace EvolvingModularRobots
                 }
                 else
                 {
-                    // The counter is raised here only when nothing overlaps, and Create raises it
-                    // again after registering the part, so a part placed in free space counts
-                    // twice toward maximumNumberOfModulesAllowed.
-                    moduleCounter++;
+                    // Create counts the part once it is registered, so the counter is not raised here.
                     SetGameObjectLayerForSelfAndChildren(newRobotComponent, physicsLayerOfCreatedRobot);
                 }
                 

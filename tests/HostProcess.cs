@@ -45,12 +45,32 @@ namespace EvolvingModularRobots.Tests
         }
 
         /// <summary>
-        /// A graph in the trainer's format from (name, parent, site, type) nodes.
+        /// A node of a graph in the trainer's format.
         /// </summary>
-        public static string Graph(params (string name, string parent, string site, string type)[] nodes)
+        public static string Node(string name, string parent, string site, string type, string eulerAngles = "0,0,0", string scale = "1,1,1")
         {
-            return "{\"nodes\":[" + string.Join(",", nodes.Select(n =>
-                $"{{\"name\":\"{n.name}\",\"parent\":\"{n.parent}\",\"connection_site\":\"{n.site}\",\"type\":\"{n.type}\",\"euler_angles\":[0,0,0],\"scale\":[1,1,1],\"rgb\":[1,0,0]}}")) + "]}";
+            return $"{{\"name\":\"{name}\",\"parent\":\"{parent}\",\"connection_site\":\"{site}\",\"type\":\"{type}\",\"euler_angles\":[{eulerAngles}],\"scale\":[{scale}],\"rgb\":[1,0,0]}}";
+        }
+
+        public static string Graph(params string[] nodes)
+        {
+            return "{\"nodes\":[" + string.Join(",", nodes) + "]}";
+        }
+
+        /// <summary>
+        /// A root and length - 1 nodes, each on site 0 of the one before.
+        /// </summary>
+        public static string Chain(string type, int length)
+        {
+            return Graph(Enumerable.Range(0, length).Select(i => Node(i == 0 ? "root" : "n" + i, i == 0 ? "" : i == 1 ? "root" : "n" + (i - 1), i == 0 ? "" : "0", type)).ToArray());
+        }
+
+        /// <summary>
+        /// The names that [Module Information] sends back.
+        /// </summary>
+        public static string[] ModuleInformation(string output)
+        {
+            return output.Split('\n').Single(l => l.StartsWith("[Unity]:[Module Information]")).Split(',').Skip(1).ToArray();
         }
     }
 }

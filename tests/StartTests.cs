@@ -9,7 +9,7 @@ namespace EvolvingModularRobots.Tests
     /// </summary>
     public class StartTests
     {
-        private static readonly string ThreeModules = Graph(("root", "", "", "Module"), ("a", "root", "0", "Module"), ("b", "root", "1", "SmallModule"));
+        private static readonly string ThreeModules = Graph(Node("root", "", "", "Module"), Node("a", "root", "0", "Module"), Node("b", "root", "1", "SmallModule"));
 
         [Fact]
         public void AnswersHelloAndSendsNothingBeforeContact()
