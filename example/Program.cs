@@ -176,7 +176,8 @@ namespace EvolvingModularRobots.Host
 
         /// <summary>
         /// The scene as text: each active object, indented under its parent, with its position,
-        /// its joint target as signed Euler angles, and a module's rotation, scale and colours.
+        /// its joint target as signed Euler angles, a camera's rotation, and a
+        /// module's rotation, scale and colours.
         /// </summary>
         private static void Show(TextWriter output)
         {
@@ -199,10 +200,13 @@ namespace EvolvingModularRobots.Host
             {
                 line.Append(" joint " + Signed(joint.targetRotation));
             }
-            if (t.TryGetComponent(out Module module))
+            if (t.TryGetComponent(out Module module) || t.TryGetComponent(out Camera _))
             {
-                line.Append(" rotation " + Signed(t.rotation) + " scale " + t.localScale);
-                line.Append(" colour " + module.ModuleColor + " controller " + module.ControllerColor);
+                line.Append(" rotation " + Signed(t.rotation));
+            }
+            if (module != null)
+            {
+                line.Append(" scale " + t.localScale + " colour " + module.ModuleColor + " controller " + module.ControllerColor);
             }
             output.WriteLine(line);
             foreach (Transform child in t)

@@ -323,9 +323,20 @@ namespace EvolvingModularRobots
             m.attachmentJoint.connectedBody = parentConnectedBody;
         }
 
-        private void Update()
+        /// <summary>
+        /// Random sine controllers drive every joint of each part on each physics step.
+        /// </summary>
+        private void FixedUpdate()
         {
-            
+            if (createDummyControllers)
+            {
+                foreach (var (moduleName, module) in createdRobotParts)
+                {
+                    var action = dummyControllers[moduleName].Update(Time.time) * 90f;
+                    foreach (var joint in module.joints)
+                        joint.targetRotation = Quaternion.Euler(action, 0f, 0f);
+                }
+            }
         }
 
         /// <summary>

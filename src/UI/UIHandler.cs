@@ -30,10 +30,12 @@ namespace EvolvingModularRobots.UI
 
         public void RunModularRobot()
         {
+            gameManager.LoadScene(1);
         }
 
         public void RunSims()
         {
+            gameManager.LoadScene(2);
         }
     }
 }

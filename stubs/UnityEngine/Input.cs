@@ -23,7 +23,6 @@ namespace UnityEngine
     public static class Input
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> heldBefore = new HashSet<KeyCode>();
         private static float mouseX;
         private static float mouseY;
 
@@ -39,8 +38,6 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
-            heldBefore.Clear();
-            heldBefore.UnionWith(held);
             held.Clear();
             mouseX = mouseY = 0f;
         }
@@ -50,9 +47,12 @@ namespace UnityEngine
             return held.Contains(key);
         }
 
+        /// <summary>
+        /// The host holds a key for one frame, so it goes down in the frame it is held.
+        /// </summary>
         public static bool GetKeyDown(KeyCode key)
         {
-            return held.Contains(key) && !heldBefore.Contains(key);
+            return held.Contains(key);
         }
 
         public static bool GetMouseButton(int button)

@@ -1,0 +1,55 @@
+using System.Linq;
+using Xunit;
+using static EvolvingModularRobots.Tests.HostProcess;
+
+namespace EvolvingModularRobots.Tests
+{
+    /// <summary>
+    /// A person at the keyboard, the UI buttons and the Fly camera, through the host's scenes.
+    /// </summary>
+    public class KeyboardTests
+    {
+        [Theory]
+        [InlineData("Alpha1", "ModularRobot")]
+        [InlineData("Alpha2", "SimsAnimat")]
+        [InlineData("Alpha3", "Trilobyte")]
+        public void NumberKeysLoadTheSceneAndRBuildsARandomRobotThatMoves(string key, string animat)
+        {
+            string output = Run("press Alpha1", "press R", "step 8", "press " + key, "press R", "step 8", "show", "step 3", "show");
+
+            string[] shows = output.Split("scene ").Skip(1).ToArray();
+            Assert.All(shows, s => Assert.EndsWith(animat, s.Split('\n')[0]));
+            Assert.Single(Shown(shows[0], animat));
+            Assert.Empty(Shown(shows[0], animat == "ModularRobot" ? "SimsAnimat" : "ModularRobot"));
+            string[][] joints = shows.Select(s => s.Split('\n').Where(l => l.Contains("joint")).ToArray()).ToArray();
+            Assert.NotEmpty(joints[0]);
+            Assert.NotEqual(joints[0], joints[1]);
+        }
+
+        [Fact]
+        public void HHidesAndShowsTheUI()
+        {
+            string[] shows = Run("press H", "show", "press H", "show").Split("scene ").Skip(1).ToArray();
+
+            Assert.Empty(Shown(shows[0], "UI"));
+            Assert.Single(Shown(shows[1], "UI"));
+        }
+
+        [Fact]
+        public void ButtonsLoadTheirScenes()
+        {
+            string output = Run("click RunSims", "show", "click RunModularRobot", "show", "click LoadScene 3", "show");
+
+            Assert.Equal(new[] { "2 SimsAnimat", "1 ModularRobot", "3 Trilobyte" }, output.Split('\n').Where(l => l.StartsWith("scene ")).Select(l => l.Substring(6)));
+        }
+
+        [Fact]
+        public void FlyMovesTheCameraWhileTheRightMouseButtonIsHeld()
+        {
+            string output = Run("press Mouse1 W", "show", "press Mouse1 W LeftShift", "show", "press W", "show", "press Mouse1 MouseX=10", "show");
+
+            Assert.Equal(new[] { "(0.00, 3.00, -9.80) rotation (0.0, 0.0, 0.0)", "(0.00, 3.00, -9.40) rotation (0.0, 0.0, 0.0)", "(0.00, 3.00, -9.40) rotation (0.0, 0.0, 0.0)", "(0.00, 3.00, -9.40) rotation (0.0, 11.3, 0.0)" },
+                Shown(output, "Main Camera").Select(l => l.Substring(12)));
+        }
+    }
+}
