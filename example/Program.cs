@@ -28,9 +28,13 @@ namespace EvolvingModularRobots.Host
         /// </summary>
         public const int ActionSize = 250;
 
-        public static void Main()
+        /// <summary>
+        /// Each argument sets an inspector field of scene 0's GameManager: NAME=VALUE, or NAME
+        /// alone to switch it on (createTestRobot, loadIndividual individualFilePath=PATH).
+        /// </summary>
+        public static void Main(string[] args)
         {
-            Start();
+            Start(args);
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -38,9 +42,9 @@ namespace EvolvingModularRobots.Host
             }
         }
 
-        public static void Start()
+        public static void Start(string[] gameManagerSettings)
         {
-            Scenes.Register();
+            Scenes.Register(gameManagerSettings);
             SceneManager.LoadScene(0);
             Player.Frame();
         }
@@ -150,26 +154,25 @@ namespace EvolvingModularRobots.Host
         }
 
         /// <summary>
-        /// click METHOD [ARG]: a UI button calls that public method on the scripts of the
-        /// LandingSceneManager object and its active UI; then one frame.
+        /// click METHOD [ARG]: a button calls that public method on the scripts of the
+        /// LandingSceneManager object and its active UI, or on the GameManager; then one frame.
         /// </summary>
         private static void Click(string[] words, TextWriter output)
         {
             var landing = UnityEngine.Object.FindObjectOfType<LandingSceneManager>();
-            var scripts = new List<MonoBehaviour> { landing };
+            var scripts = new List<MonoBehaviour> { landing, UnityEngine.Object.FindObjectOfType<GameManager>() };
             GameObject ui = landing.transform.GetChild(0).gameObject;
             if (ui.activeInHierarchy)
             {
                 scripts.Add(ui.GetComponent<MonoBehaviour>());
             }
-            object[] arguments = words.Skip(2).Select(w => (object)int.Parse(w, CultureInfo.InvariantCulture)).ToArray();
-            var method = scripts.Select(s => (script: s, method: s.GetType().GetMethod(words[1], Enumerable.Repeat(typeof(int), arguments.Length).ToArray())))
-                .FirstOrDefault(m => m.method != null);
+            var method = scripts.SelectMany(script => script.GetType().GetMethods().Where(m => m.Name == words[1] && m.GetParameters().Length == words.Length - 2).Select(m => (script, method: m))).FirstOrDefault();
             if (method.method == null)
             {
                 output.WriteLine("no button " + string.Join(" ", words.Skip(1)));
                 return;
             }
+            object[] arguments = method.method.GetParameters().Select((p, i) => Convert.ChangeType(words[i + 2], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
             method.method.Invoke(method.script, arguments);
             Frame(output);
         }

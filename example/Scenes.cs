@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using EvolvingModularRobots.UI;
 using Unity.MLAgents;
 using UnityEngine;
@@ -11,7 +12,7 @@ namespace EvolvingModularRobots.Host
     /// </summary>
     public static class Scenes
     {
-        public static void Register()
+        public static void Register(string[] gameManagerSettings)
         {
             var modules = new List<GameObject> { Prefabs.RobotModule("Module", 1f).gameObject, Prefabs.RobotModule("SmallModule", 0.6f).gameObject };
             var cube = new List<GameObject> { Prefabs.CubePrefab().gameObject };
@@ -21,7 +22,12 @@ namespace EvolvingModularRobots.Host
             Player.Scenes.Add(("Landing", () =>
             {
                 Common();
-                Make("GameManager").AddComponent<GameManager>().gameObject.SetActive(true);
+                GameManager gameManager = Make("GameManager").AddComponent<GameManager>();
+                foreach (string[] setting in gameManagerSettings.Select(a => a.Split('=', 2)))
+                {
+                    Prefabs.Set(gameManager, setting[0], setting.Length == 1 ? "true" : setting[1]);
+                }
+                gameManager.gameObject.SetActive(true);
             }));
             Player.Scenes.Add(("ModularRobot", () => Animat<ModularRobot>(modules, Vector3.zero, a => Prefabs.Set(a, "controllerColorGradient", Prefabs.BlueToRed()))));
             Player.Scenes.Add(("SimsAnimat", () => Animat<SimsAnimat>(cube, Vector3.zero, a => Prefabs.Set(a, "controllerColorGradient", Prefabs.BlueToRed()))));

@@ -32,6 +32,12 @@ namespace EvolvingModularRobots
         private bool loadIndividual;
 
         /// <summary>
+        /// The JSON file that loadIndividual reads the individual from.
+        /// </summary>
+        [SerializeField]
+        private string individualFilePath = @"D:\Onedrive Personal\OneDrive\2_Projects\ml-agents_python\UnityMachineLearningAgents\jsonfile.json";
+
+        /// <summary>
         /// The game manager has to be a singleton.
         /// </summary>
         private static GameManager instance;
@@ -59,7 +65,7 @@ namespace EvolvingModularRobots
         private bool robotCreated;
 
 
-        [Header("Recording")] [Tooltip("This is not functional yet [TODO]")] [SerializeField] 
+        [Header("Recording")] [SerializeField] 
         private bool record;
         [SerializeField] private bool playRecording;
 
@@ -138,9 +144,6 @@ namespace EvolvingModularRobots
                 var robotGraph = new RobotGraph(modulePrefabsDictionary, JSONString);
             }
 
-            if (createTestRobot)
-                new RobotGraph(modulePrefabsDictionary);
-                
 
             // Set a custom logger that stops sending log messages to the console (that spams the text)
             Debug.unityLogger.logEnabled = false;
@@ -231,8 +234,7 @@ namespace EvolvingModularRobots
 
         public void HandleRecord(bool val)
         {
-            // The argument is ignored and recording is always switched on.
-            record = true;
+            record = val;
         }
 
        
@@ -257,6 +259,11 @@ namespace EvolvingModularRobots
                 animat = FindObjectOfType<TreeBasedAnimat>();
                 SetAnimatDictionary();
             }
+
+            // The test robot's random graph needs the animat's prefabs, so it is made once the
+            // animat is set.
+            if (createTestRobot && robotGraph == null && animat != null)
+                new RobotGraph(modulePrefabsDictionary);
         }
 
         private void OnAgentPreStep(int obj)
@@ -466,7 +473,6 @@ namespace EvolvingModularRobots
                 recording = new Recording.Recording();
             }
 
-            // This throws if playback was requested before any recording object existed.
             if (playRecording)
             {
                 StartCoroutine(recording.PlayRecording(animat.gameObject));
@@ -490,10 +496,10 @@ namespace EvolvingModularRobots
 
         public void Playback(string recordingJson)
         {
-            // Playback data is dropped when no recording exists yet, yet playback is still
-            // switched on.
-            if (recording != null)
-                recording.recordingFile = JsonUtility.FromJson<Recording.Recording.RecordingFile>(recordingJson);
+            // The first playback creates the recording that plays it.
+            if (recording == null)
+                recording = new Recording.Recording();
+            recording.recordingFile = JsonUtility.FromJson<Recording.Recording.RecordingFile>(recordingJson);
 
             playRecording = true;
         }
@@ -528,8 +534,7 @@ namespace EvolvingModularRobots
 
         private string AttemptOpenJSONFile()
         {
-            var path =
-                @"D:\Onedrive Personal\OneDrive\2_Projects\ml-agents_python\UnityMachineLearningAgents\jsonfile.json";
+            var path = individualFilePath;
 
 
             if (File.Exists(path))

@@ -81,7 +81,7 @@ namespace EvolvingModularRobots
 
         public Blueprint InterpretJsonBlueprint(string graph)
         {
-            return new Blueprint();
+            return JsonUtility.FromJson<Blueprint>(graph);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace EvolvingModularRobots
             Blueprint blueprint;
             try
             {
-                blueprint = JsonUtility.FromJson<Blueprint>(graph);
+                blueprint = InterpretJsonBlueprint(graph);
             }
             catch (ArgumentException)
             {

@@ -53,7 +53,7 @@ namespace EvolvingModularRobots
         protected float fitness;
 
         
-        private Recording.Recording recording;
+        private Recording.Recording recording = new Recording.Recording();
         /// <summary>
         /// Holds the single surviving animat. It is set by CheckModularRobotExistence and never
         /// cleared here.

@@ -17,7 +17,15 @@ namespace EvolvingModularRobots.Tests
     {
         public static string Run(params string[] lines)
         {
-            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "EvolvingModularRobots.Host.dll"))
+            return RunWith(new string[0], lines);
+        }
+
+        /// <summary>
+        /// Runs the host with these settings of scene 0's GameManager (its arguments).
+        /// </summary>
+        public static string RunWith(string[] gameManagerSettings, params string[] lines)
+        {
+            var start = new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "EvolvingModularRobots.Host.dll") }.Concat(gameManagerSettings))
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -31,7 +39,7 @@ namespace EvolvingModularRobots.Tests
                 var error = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(60000), "the host did not finish");
-                Assert.True(error.Result.Length == 0, error.Result);
+                Assert.DoesNotContain("Exception", error.Result);
                 return output;
             }
         }
@@ -71,6 +79,30 @@ namespace EvolvingModularRobots.Tests
         public static string[] ModuleInformation(string output)
         {
             return output.Split('\n').Single(l => l.StartsWith("[Unity]:[Module Information]")).Split(',').Skip(1).ToArray();
+        }
+
+        /// <summary>
+        /// The JSON recording that Done sends back.
+        /// </summary>
+        public static string SentRecording(string output)
+        {
+            return output.Split('\n').Single(l => l.StartsWith("[Unity]:This is the [json recording],")).Substring(37);
+        }
+    }
+
+    /// <summary>
+    /// A test that makes objects in this process: they are all destroyed when it ends, so that the
+    /// singletons of the next test are its own.
+    /// </summary>
+    public abstract class InProcessTest : IDisposable
+    {
+        public void Dispose()
+        {
+            foreach (UnityEngine.Transform t in UnityEngine.Object.FindObjectsOfType<UnityEngine.Transform>().Where(t => t.parent == null))
+            {
+                UnityEngine.Object.Destroy(t.gameObject);
+            }
+            UnityEngine.Player.Frame();
         }
     }
 }

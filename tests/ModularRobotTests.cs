@@ -6,7 +6,7 @@ using static EvolvingModularRobots.Tests.HostProcess;
 
 namespace EvolvingModularRobots.Tests
 {
-    public class ModularRobotTests
+    public class ModularRobotTests : InProcessTest
     {
         [Fact]
         public void BuildsRobotFromGraphWithChildrenAtTheirConnectionSites()
@@ -22,8 +22,6 @@ namespace EvolvingModularRobots.Tests
             Module root = animat.CreatedRobotParts["root"];
             Assert.Equal(root.GetConnectionSite(0).position, animat.CreatedRobotParts["a"].parentConnectionSite.position);
             Assert.Equal(root.GetConnectionSite(1).position, animat.CreatedRobotParts["b"].parentConnectionSite.position);
-            Object.Destroy(go);
-            Player.Frame();
         }
 
         [Fact]

@@ -6,7 +6,7 @@ using static EvolvingModularRobots.Tests.HostProcess;
 
 namespace EvolvingModularRobots.Tests
 {
-    public class TrilobyteTests
+    public class TrilobyteTests : InProcessTest
     {
         [Fact]
         public void BuildsOneSegmentANodeAndDrivesEachWithFiveActions()
@@ -38,9 +38,6 @@ namespace EvolvingModularRobots.Tests
             Assert.Equal(new[] { 0f, 0f, 0f, 1f, 1f, 1f, 0f, 0f, 0f }, paleobot.GetSensorInput());
             box.transform.position = new Vector3(0, 0, 2.6f);
             Assert.Equal(new float[9], paleobot.GetSensorInput());
-            Object.Destroy(paleobot.gameObject);
-            Object.Destroy(box);
-            Player.Frame();
         }
     }
 }

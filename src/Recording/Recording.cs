@@ -342,8 +342,13 @@ namespace EvolvingModularRobots.Recording
             File.WriteAllText(path + filename, contents);
         }
 
+        /// <summary>
+        /// Loads the recording from the json file at path.
+        /// </summary>
+        /// <param name="path"></param>
         public void LoadRecordingFromJSon(string path)
         {
+            recordingFile = JsonUtility.FromJson<RecordingFile>(OpenJsonRecordingFile(path));
         }
     }
 }
