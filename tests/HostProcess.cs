@@ -29,8 +29,7 @@ namespace EvolvingModularRobots.Tests
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = Directory.CreateTempSubdirectory().FullName
+                RedirectStandardError = true
             };
             using (Process process = Process.Start(start))
             {
