@@ -17,8 +17,8 @@ namespace EvolvingModularRobots
         public float sensorOffset = 1f;
         public float sensorRange = 1f;
         /// <summary>
-        /// Initialize must be called first (Start does so), or sensoryData is null. The returned array is reused
-        /// and overwritten on every call.
+        /// Initialize must be called first (Start does so), or sensoryData is null. The returned array
+        /// is reused and overwritten on every call.
         /// </summary>
         public float[] Sense()
         {
