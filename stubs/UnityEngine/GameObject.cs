@@ -16,10 +16,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         /// <summary>
         /// A new object goes into the loaded scene, or is an asset while Player.MakingAssets is set.
         /// </summary>
