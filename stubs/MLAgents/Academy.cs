@@ -64,7 +64,7 @@ namespace Unity.MLAgents
             agents.RemoveAll(a => a == null);
             foreach (Agent agent in agents.ToArray())
             {
-                if (agent != null && agent.gameObject.activeInHierarchy && (agent.decisionRequested || agent.GetComponent<DecisionRequester>() != null))
+                if (agent.gameObject.activeInHierarchy && (agent.decisionRequested || agent.GetComponent<DecisionRequester>() != null))
                 {
                     agent.decisionRequested = false;
                     agent.CollectObservations(new VectorSensor());
