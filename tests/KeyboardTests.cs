@@ -38,9 +38,10 @@ namespace EvolvingModularRobots.Tests
         [Fact]
         public void ButtonsLoadTheirScenes()
         {
-            string output = Run("click RunSims", "show", "click RunModularRobot", "show", "click LoadScene 3", "show");
+            string output = Run("click RunSims", "show", "click RunModularRobot", "show", "Hello", "Scene:,1", Chain("Module", 2), "reset", "step 8", "click LoadScene 3", "show");
 
             Assert.Equal(new[] { "2 SimsAnimat", "1 ModularRobot", "3 Trilobyte" }, output.Split('\n').Where(l => l.StartsWith("scene ")).Select(l => l.Substring(6)));
+            Assert.Equal(new[] { "root", "n1" }, ModuleInformation(output));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for the Unity player (no engine here): the frame loop that the host drives. One frame is
-// a pending scene load, Start, one physics step (Academy step, FixedUpdate, WaitForFixedUpdate
-// coroutines), Update with the null coroutines, then the objects that Destroy marked are gone.
+// the objects marked by Destroy since the last frame gone, a pending scene load, Start, one physics
+// step (Academy step, FixedUpdate, WaitForFixedUpdate coroutines), Update with the null coroutines,
+// then the objects that Destroy marked are gone.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,6 +44,7 @@ namespace UnityEngine
         {
             frameCount++;
             Time.time = Time.fixedTime = frameCount * Time.fixedDeltaTime;
+            DestroyMarked();
             SceneManager.LoadPendingScene();
 
             foreach (MonoBehaviour b in Behaviours(false))
@@ -178,7 +180,11 @@ namespace UnityEngine
             }
         }
 
-        internal static void Guard(Action action)
+        /// <summary>
+        /// Runs a script's code as the player does: an exception goes to standard error and the
+        /// player goes on.
+        /// </summary>
+        public static void Guard(Action action)
         {
             try
             {

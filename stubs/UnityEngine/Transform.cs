@@ -28,8 +28,6 @@ namespace UnityEngine
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
 
-        public int childCount => children.Count;
-
         public Transform GetChild(int index)
         {
             return children[index];
