@@ -38,7 +38,8 @@ namespace EvolvingModularRobots.Host
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                Execute(line, Console.Out);
+                Player.Guard(() => Execute(line, Console.Out));
+                Flush(Console.Out);
             }
         }
 

@@ -25,6 +25,16 @@ namespace EvolvingModularRobots.Tests
         /// </summary>
         public static string RunWith(string[] gameManagerSettings, params string[] lines)
         {
+            (string output, string error) = RunReadingErrors(gameManagerSettings, lines);
+            Assert.DoesNotContain("Exception", error);
+            return output;
+        }
+
+        /// <summary>
+        /// Runs the host and gives back its standard output and standard error.
+        /// </summary>
+        public static (string output, string error) RunReadingErrors(string[] gameManagerSettings, params string[] lines)
+        {
             var start = new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "EvolvingModularRobots.Host.dll") }.Concat(gameManagerSettings))
             {
                 RedirectStandardInput = true,
@@ -38,8 +48,7 @@ namespace EvolvingModularRobots.Tests
                 var error = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(60000), "the host did not finish");
-                Assert.DoesNotContain("Exception", error.Result);
-                return output;
+                return (output, error.Result);
             }
         }
 

@@ -20,6 +20,16 @@ namespace EvolvingModularRobots.Tests
         }
 
         [Fact]
+        public void AnEnumSettingIsSetByNameAndALineThatThrowsIsLoggedAndPassed()
+        {
+            (string output, string error) = RunReadingErrors(new[] { "debugMode=Full" }, "Scene", "Hello", "reset");
+
+            Assert.Contains("IndexOutOfRangeException", error);
+            Assert.Contains("[Unity]:Hello, this is Unity, I am ready", output);
+            Assert.Contains("[Unity]:Received reset command", output);
+        }
+
+        [Fact]
         public void AnswersAMiscMessage()
         {
             Assert.Contains("[Unity]:Received a misc message. Nothing to do with it yet", Run("Hello", "What now"));
