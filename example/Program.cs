@@ -50,6 +50,9 @@ namespace EvolvingModularRobots.Host
             Player.Frame();
         }
 
+        /// <summary>
+        /// Runs one command; Main then prints what the program queued for the trainer.
+        /// </summary>
         public static void Execute(string line, TextWriter output)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -77,7 +80,6 @@ namespace EvolvingModularRobots.Host
                     SideChannelManager.ProcessMessage(ChannelId, line);
                     break;
             }
-            Flush(output);
         }
 
         private static void Frame(TextWriter output)

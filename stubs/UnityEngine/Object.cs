@@ -196,15 +196,9 @@ namespace UnityEngine
 
         private static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
-            for (Type t = from.GetType(); t != typeof(Object); t = t.BaseType)
+            foreach (FieldInfo f in JsonUtility.SerializedFields(from.GetType()))
             {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)))
-                    {
-                        f.SetValue(to, MapValue(f.GetValue(from), map));
-                    }
-                }
+                f.SetValue(to, MapValue(f.GetValue(from), map));
             }
         }
 

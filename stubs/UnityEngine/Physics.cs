@@ -114,17 +114,11 @@ namespace UnityEngine
 
         private static IEnumerable<Collider> Colliders(int layerMask)
         {
-            foreach (GameObject go in Player.objects)
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
             {
-                if (!go.destroyed && go.activeInHierarchy && (layerMask & (1 << go.layer)) != 0)
+                if ((layerMask & (1 << collider.gameObject.layer)) != 0)
                 {
-                    foreach (Component c in go.components)
-                    {
-                        if (c is Collider collider && !c.destroyed)
-                        {
-                            yield return collider;
-                        }
-                    }
+                    yield return collider;
                 }
             }
         }

@@ -106,29 +106,13 @@ namespace UnityEngine
             }
         }
 
-        private static bool Live(MonoBehaviour b)
-        {
-            return !b.destroyed && b.gameObject.activeInHierarchy;
-        }
-
         /// <summary>
         /// The live behaviours of the scene and the kept objects (only the started ones when asked),
         /// in creation order.
         /// </summary>
         private static List<MonoBehaviour> Behaviours(bool started)
         {
-            var list = new List<MonoBehaviour>();
-            foreach (GameObject go in objects)
-            {
-                foreach (Component c in go.components)
-                {
-                    if (c is MonoBehaviour b && (b.started || !started) && Live(b))
-                    {
-                        list.Add(b);
-                    }
-                }
-            }
-            return list;
+            return new List<MonoBehaviour>(Object.FindObjectsOfType<MonoBehaviour>()).FindAll(b => b.started || !started);
         }
 
         internal static void Awake(MonoBehaviour b)
