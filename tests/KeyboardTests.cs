@@ -15,15 +15,18 @@ namespace EvolvingModularRobots.Tests
         [InlineData("Alpha3", "Trilobyte")]
         public void NumberKeysLoadTheSceneAndRBuildsARandomRobotThatMoves(string key, string animat)
         {
-            string output = Run("press Alpha1", "press R", "step 8", "press " + key, "press R", "step 8", "show", "step 3", "show");
+            // R draws a random robot, at times its root alone with no joint: press it up to eight times.
+            string[] presses = Enumerable.Repeat(new[] { "press R", "step 8", "show", "step 3", "show" }, 8).SelectMany(l => l).ToArray();
+            string output = Run(new[] { "press Alpha1", "press R", "step 8", "press " + key }.Concat(presses).ToArray());
 
             string[] shows = output.Split("scene ").Skip(1).ToArray();
             Assert.All(shows, s => Assert.EndsWith(animat, s.Split('\n')[0]));
             Assert.Single(Shown(shows[0], animat));
             Assert.Empty(Shown(shows[0], animat == "ModularRobot" ? "SimsAnimat" : "ModularRobot"));
             string[][] joints = shows.Select(s => s.Split('\n').Where(l => l.Contains("joint")).ToArray()).ToArray();
-            Assert.NotEmpty(joints[0]);
-            Assert.NotEqual(joints[0], joints[1]);
+            string[][] moved = joints.Chunk(2).FirstOrDefault(pair => pair[0].Length > 0);
+            Assert.NotNull(moved);
+            Assert.NotEqual(moved[0], moved[1]);
         }
 
         [Fact]
