@@ -57,9 +57,9 @@ namespace EvolvingModularRobots.Recording
                     // run's values, with no line break between them.
                     File.AppendAllText(fileName + ".csv", sb.ToString());
                 }
-                catch
+                catch (Exception e)
                 {
-                    Console.WriteLine("Data could not be written to the CSV file.");
+                    Debug.LogError("Data could not be written to the CSV file: " + e.Message);
                 }
             }
         }

@@ -158,9 +158,8 @@ namespace EvolvingModularRobots.Recording
             {
                 if (gameObjects[i] == null)
                 {
-                    // A destroyed object stops this frame's loop, so the objects after it keep
-                    // their previous pose.
-                    break;
+                    // A destroyed object is skipped; the objects after it are still posed.
+                    continue;
                 }
                 else
                 {
@@ -228,7 +227,7 @@ namespace EvolvingModularRobots.Recording
             }
             else
             {
-                recordingFile.fileContents.Add(new RecordingFileSnippet());
+                recordingFile.fileContents.Add(new RecordingFileSnippet { name = name });
                 recordingFile.fileContents[index].positionAndRotations.Add(SetPositionAndRotation(target, time));
             }
         }
