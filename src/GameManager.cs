@@ -141,7 +141,7 @@ namespace EvolvingModularRobots
             if (loadIndividual)
             {
                 var JSONString = AttemptOpenJSONFile();
-                var robotGraph = new RobotGraph(modulePrefabsDictionary, JSONString);
+                new RobotGraph(modulePrefabsDictionary, JSONString);
             }
 
 
@@ -177,7 +177,6 @@ namespace EvolvingModularRobots
                 OnEnvironmentReset();
                 return;
             }
-            var fitness = animat.Fitness;
 
             // A reset from the keyboard always uses dummy controllers.
             animat.CreateDummyControllers = true;
@@ -534,14 +533,10 @@ namespace EvolvingModularRobots
 
         private string AttemptOpenJSONFile()
         {
-            var path = individualFilePath;
-
-
-            if (File.Exists(path))
+            if (File.Exists(individualFilePath))
             {
                 Debug.Log("File exists, trying to open");
-                var readText = File.ReadAllText(path);
-                return readText;
+                return File.ReadAllText(individualFilePath);
             }
             else
             {

@@ -312,11 +312,8 @@ namespace EvolvingModularRobots
                 Module newRobotModule = newChildComponent.GetComponent<Module>();
                 newRobotModule.SetModuleColor(RGBToColor(node.rgb));
                 
-                Vector3 angle =  newChildComponent.transform.localRotation.eulerAngles;
-                angle.y += node.euler_angles[1];
-                
                 // Only the Y entry of euler_angles is applied, as a spin about the module's own up
-                // axis. The angle variable above is computed but never read.
+                // axis.
                 newChildComponent.transform.Rotate(Vector3.up, node.euler_angles[1],Space.Self);
 
 

@@ -155,14 +155,10 @@ namespace EvolvingModularRobots
             Debug.Log("Creating a random graph");
          
             
-            Blueprint blueprint = new Blueprint();
-            
             nodes = new Dictionary<string, Node>();
 
             
 
-            Dictionary<string, string> parentConnections = new Dictionary<string, string>();
-            
             
             
 

@@ -274,8 +274,7 @@ namespace EvolvingModularRobots
 
                 // Create the new body part, rotate it and apply the correct scale.
                 var reference = Instantiate(prefab.gameObject, transform);
-                var instantiatedGameObject = reference.transform;
-                instantiatedGameObject.localScale = scale;
+                reference.transform.localScale = scale;
 
 
                 var parentConnectionSite = parentModule.transform.GetChild(0);

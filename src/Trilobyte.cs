@@ -102,8 +102,7 @@ namespace EvolvingModularRobots
 
             // Only the node count matters here: each node becomes one segment, and the graph's
             // shape is ignored.
-            var segments = robotGraph.Nodes.Count;
-            paleobot.NumberOfSegments = segments;
+            paleobot.NumberOfSegments = robotGraph.Nodes.Count;
             paleobot.Create();
         }
     }
