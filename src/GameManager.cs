@@ -242,8 +242,8 @@ namespace EvolvingModularRobots
         /// Called when a scene has been loaded successfully by SceneManager
         /// </summary>
         /// <param name="scene"></param>
-        /// <param name="LoadSceneMode"></param>
-        private void OnSceneLoaded(Scene scene, LoadSceneMode LoadSceneMode)
+        /// <param name="loadSceneMode"></param>
+        private void OnSceneLoaded(Scene scene, LoadSceneMode loadSceneMode)
         {
             if(debugMode == DebugMode.Full)
             {
@@ -400,13 +400,13 @@ namespace EvolvingModularRobots
             physicsStepCounter = 0;
             resetting = false;
 
-            var message2 = "[Module Information]";
+            var moduleInformation = "[Module Information]";
             foreach (var module in animat.GetCreatedRobotComponents())
             {
-                message2 += "," + module;
+                moduleInformation += "," + module;
             }
 
-            messageHandler.SendMessage(message2);
+            messageHandler.SendMessage(moduleInformation);
         }
 
         /// <summary>
@@ -454,15 +454,15 @@ namespace EvolvingModularRobots
 
                     physicsStepCounter = 0;
                     resetting = false;
-                    var message2 = "[Module Information]";
+                    var moduleInformation = "[Module Information]";
                     foreach (var module in animat.GetCreatedRobotComponents())
                     {
-                        message2 += "," + module;
+                        moduleInformation += "," + module;
 
                     }
 
-                    Debug.Log("Sending back " + message2);
-                    messageHandler.SendMessage(message2);
+                    Debug.Log("Sending back " + moduleInformation);
+                    messageHandler.SendMessage(moduleInformation);
                 }
             }
 

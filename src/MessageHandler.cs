@@ -23,7 +23,7 @@ namespace EvolvingModularRobots
         private bool establishedContact;
 
         public int sceneNumberToLoad;
-        public bool logmessagesSent;
+        public bool logMessagesSent;
 
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace EvolvingModularRobots
             // Messages sent before contact is made are dropped, not queued.
             if (establishedContact)
             {
-                if (logmessagesSent)
+                if (logMessagesSent)
                 {
                     Debug.Log("[Unity]:" + message);
                 }

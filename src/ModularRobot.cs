@@ -152,15 +152,15 @@ namespace EvolvingModularRobots
 
         public override List<string> GetCreatedRobotComponents()
         {
-            List<string> createdRobotParts = new List<string>();
+            List<string> componentList = new List<string>();
 
             for (int i = 0; i < indexToModuleNameDictionary.Count; i++)
             {
                 string moduleName = indexToModuleNameDictionary[i];
 
-                createdRobotParts.Add(moduleName);
+                componentList.Add(moduleName);
             }
-            return createdRobotParts;
+            return componentList;
         }
 
 

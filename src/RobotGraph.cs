@@ -29,7 +29,7 @@ namespace EvolvingModularRobots
         public string type;
 
         /// <summary>
-        /// Only the entry at index 1, the yaw, is used when the module is placed.
+        /// ModularRobot uses only the entry at index 1, the yaw, when the module is placed.
         /// </summary>
         [SerializeField]
         public float[] euler_angles;
@@ -187,7 +187,7 @@ namespace EvolvingModularRobots
                 // "root".
                 string randomParentName = nodes.ElementAt(UnityEngine.Random.Range(0, nodes.Count)).Key;
 
-                string connection_side = defaultConnectionSites[UnityEngine.Random.Range(0, defaultConnectionSites.Count)];
+                string connectionSite = defaultConnectionSites[UnityEngine.Random.Range(0, defaultConnectionSites.Count)];
 
                 float[] euler_angle = new[] {0f, defaultConnectionOptions[UnityEngine.Random.Range(0, defaultConnectionOptions.Count)], 0f};
 
@@ -199,7 +199,7 @@ namespace EvolvingModularRobots
                 }
 
                 // A GUID name makes duplicate keys practically impossible.
-                Node newNode = new Node(Guid.NewGuid().ToString(), randomParentName, connection_side,
+                Node newNode = new Node(Guid.NewGuid().ToString(), randomParentName, connectionSite,
                     generatedModuleType,
                     euler_angle, new[] { 1f, 1f, 1f }, new[] { 1f, 0f, 0f });
 

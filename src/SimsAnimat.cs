@@ -292,10 +292,10 @@ namespace EvolvingModularRobots
                 var newRobotModule = reference.GetComponent<Module>();
                 newRobotModule.SetModuleColor(RGBToColor(robotComponent.rgb));
 
-                var hasColided = CheckWhetherNewModuleCollided(ref moduleCounter, reference, newRobotModule, parentModule);
+                var hasCollided = CheckWhetherNewModuleCollided(ref moduleCounter, reference, newRobotModule, parentModule);
 
                 // A destroyed part is never registered, so its own children are never queued.
-                if (hasColided)
+                if (hasCollided)
                     continue;
                 
                 AddRobotPart(robotComponent.name, newRobotModule);
